@@ -83,7 +83,7 @@ namespace DRouter {
                 // Select file path to create
                 do {
                     systemTime = DateTime.Now;
-                    destinationFilePath = path + "\\" + systemTime.Year.ToString() + systemTime.Month.ToString() + systemTime.Day.ToString() +
+                    destinationFilePath = path + Path.DirectorySeparatorChar + systemTime.Year.ToString() + systemTime.Month.ToString() + systemTime.Day.ToString() +
                                           systemTime.Hour.ToString() + systemTime.Minute.ToString() + systemTime.Second.ToString() + systemTime.Millisecond.ToString();
                 } while (File.Exists(destinationFilePath) == true);
 
@@ -197,7 +197,7 @@ namespace DRouter {
             // Create new file name
             if (renameOption.Equals(drMisc.RENAME_OPTION_INCREMENTAL) == true) {
                 for (int count = 2; true; count++) {
-                    newFilePath = destinationFolder + "\\" + fileNameOnly + "(" + count.ToString() + ")." + fileExtOnly;
+                    newFilePath = destinationFolder + Path.DirectorySeparatorChar + fileNameOnly + "(" + count.ToString() + ")." + fileExtOnly;
                     if (File.Exists(newFilePath) == false)
                         break;
                 }
@@ -206,7 +206,7 @@ namespace DRouter {
                 DateTime systemTime;
                 do {
                     systemTime = DateTime.Now;
-                    newFilePath = destinationFolder + "\\" + systemTime.Year.ToString() + systemTime.Month.ToString() + systemTime.Day.ToString() +
+                    newFilePath = destinationFolder + Path.DirectorySeparatorChar + systemTime.Year.ToString() + systemTime.Month.ToString() + systemTime.Day.ToString() +
                                           systemTime.Hour.ToString() + systemTime.Minute.ToString() + systemTime.Second.ToString() + systemTime.Millisecond.ToString() + "." + fileExtOnly;
                 } while (File.Exists(newFilePath) == true);
             }

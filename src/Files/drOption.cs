@@ -5,8 +5,8 @@ using System.Windows.Forms;
 
 namespace DRouter {
     class drOption {
-        public string defaultDataFolder  = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\ZalriZa\\DRouter";
-        public string defaultDataFile    = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\ZalriZa\\DRouter\\DRouter.xml";
+        public string defaultDataFolder  = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ZalriZa", "DRouter");
+        public string defaultDataFile    = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ZalriZa", "DRouter", "DRouter.xml");
         public string defaultDownloadFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
         public bool createDataFolder()
