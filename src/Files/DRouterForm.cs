@@ -93,9 +93,11 @@ namespace DRouter {
                 if (extensionPos == -1)
                     continue;
 
+                string extension = fileName.Substring(extensionPos + 1);
+
                 // First condition of the same type
                 foreach (ListViewItem item in conditionList.Items) {
-                    if (String.Equals(item.Text, fileName.Substring(extensionPos + 1), StringComparison.OrdinalIgnoreCase) == false)
+                    if (String.Equals(item.Text, extension, StringComparison.OrdinalIgnoreCase) == false)
                         continue;
 
                     string destination = item.SubItems[1].Text;
