@@ -61,7 +61,6 @@ namespace DRouter.Tests {
             addCondition("zip", folder("zip"), drMisc.RENAME_OPTION_DATETIME);
 
             form.saveOption(null, EventArgs.Empty);
-            form.downloadFolder.Text = "";
             form.option.loadOption(form.downloadFolder, form.conditionList);
 
             Assert.Equal(Path.Combine(temp, "download"), form.downloadFolder.Text);
